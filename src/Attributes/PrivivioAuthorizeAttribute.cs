@@ -1,4 +1,3 @@
-using Gallatro.Authorization.AspNet.Settings.Interfaces;
 using Microsoft.AspNetCore.Mvc;
 
 namespace Gallatro.Authorization.AspNet.Attributes;
