@@ -68,8 +68,8 @@ public class GallatroAuthorizationFilter : Attribute, IAsyncAuthorizationFilter,
         List<IGallatroAuthorize> resourceRequirements =
             [.. _requirements.Where(r => r.ResourceTypeIdentity is not null)];
         // Without a resource name or any resource-typed requirement, no id is needed, so none is
-        // looked up.
-        if (_resourceName is null || !resourceRequirements.Any()) return result;
+        // looked up and every requirement is checked as it is.
+        if (_resourceName is null || !resourceRequirements.Any()) return [.. _requirements];
 
 
         var controllerParameterDescriptor = context.GetResourceIdentifierParameterDescriptor(_resourceName);

@@ -2,7 +2,12 @@ using System.Net;
 using System.Security.Claims;
 using System.Text;
 using Gallatro.Authorization.Services;
+using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.AspNetCore.Mvc.Abstractions;
+using Microsoft.AspNetCore.Mvc.Filters;
 using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.AspNetCore.Routing;
 using Xunit;
 
 namespace Gallatro.Authorization.AspNet.Tests;
@@ -46,6 +51,15 @@ public class JobTests(WebApplicationFactory<Program> factory) : IClassFixture<We
     {
         Assert.Equal((HttpStatusCode.Unauthorized, new Exceptions.ResourceIdentifierNotFoundException().Message),
             await Send("/documents", "1,2"));
+
+        // No parameter is marked and no fixed id is given.
+        var filter = new GallatroAuthorizationFilter(new GallatroAuthorizationService(), [new ReadDocument()], "");
+        var context = new ActionExecutingContext(
+            new ActionContext(new DefaultHttpContext(), new RouteData(), new ActionDescriptor()), [],
+            new Dictionary<string, object?>(), new object());
+        await filter.OnActionExecutionAsync(context, () => throw new InvalidOperationException("The action ran."));
+        Assert.Equal(new Exceptions.ResourceIdentifierNotFoundException().Message,
+            Assert.IsType<UnauthorizedObjectResult>(context.Result).Value);
     }
 
     [Theory]
@@ -56,6 +70,15 @@ public class JobTests(WebApplicationFactory<Program> factory) : IClassFixture<We
     {
         Assert.Equal((HttpStatusCode.OK, output), await Send(url, "1"));
         Assert.Equal(HttpStatusCode.Unauthorized, (await Send(url, null)).Item1);
+    }
+
+    [Theory]
+    [InlineData("/documents/index")]
+    [InlineData("/documents/legacy-index")]
+    public async Task ResourceRequirementIsCheckedWithoutAResourceName(string url)
+    {
+        // Signed in, but may read no document.
+        Assert.Equal(HttpStatusCode.Unauthorized, (await Send(url, ",")).Item1);
     }
 
     [Fact]
