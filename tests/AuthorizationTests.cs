@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Gallatro.Authorization.AspNet.Tests;
 
-public class JobTests(WebApplicationFactory<Program> factory) : IClassFixture<WebApplicationFactory<Program>>
+public class AuthorizationTests(WebApplicationFactory<Program> factory) : IClassFixture<WebApplicationFactory<Program>>
 {
     private async Task<(HttpStatusCode, string)> Send(string url, string? documents, string? jsonBody = null)
     {
